@@ -1,0 +1,33 @@
+using System;
+using System.Windows.Controls;
+using System.Printing;
+using ServicePOS.Dialogs;
+
+namespace ServicePOS
+{
+    class PrinterHelper
+    {
+        public static void PrintGridDirectly(Grid grid, string printerName)
+        {
+            try
+            {
+                var printDialog = new PrintDialog();
+
+                if (!string.IsNullOrEmpty(printerName))
+                {
+                    var printServer = new PrintServer();
+                    var printQueue = new PrintQueue(printServer, printerName);
+                    printDialog.PrintQueue = printQueue;
+                }
+
+                printDialog.PrintVisual(grid, "Invoice");
+            }
+            catch (Exception ex)
+            {
+                MsgBox.Show("Printer '" + printerName + "' not found." + "\n" + ex.Message, "Error printing", "error", System.Windows.MessageBoxButton.OK);
+                return;
+            }
+            
+        }
+    }
+}
