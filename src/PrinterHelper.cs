@@ -20,6 +20,10 @@ namespace ServicePOS
                     printDialog.PrintQueue = printQueue;
                 }
 
+                // A grid that was never shown (direct print) has no layout yet and would print blank.
+                grid.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
+                grid.Arrange(new System.Windows.Rect(grid.DesiredSize));
+                grid.UpdateLayout();
                 printDialog.PrintVisual(grid, "Invoice");
             }
             catch (Exception ex)

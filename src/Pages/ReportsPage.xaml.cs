@@ -278,7 +278,7 @@ namespace ServicePOS.Pages
                 {
                     // Create style for header alignment
                     var headerStyle = new Style(typeof(System.Windows.Controls.Primitives.DataGridColumnHeader), dgReport.ColumnHeaderStyle);
-                    headerStyle.Setters.Add(new Setter(HorizontalContentAlignmentProperty, HorizontalAlignment.Right));
+                    headerStyle.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Right));
                     dgColumn.HeaderStyle = headerStyle;
                 }
 

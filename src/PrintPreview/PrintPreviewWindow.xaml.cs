@@ -9,6 +9,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using ServicePOS.Dialogs;
 using ServicePOS.Models;
+using ServicePOS.Pages;
 using ServicePOS.Services;
 
 namespace ServicePOS.PrintPreview

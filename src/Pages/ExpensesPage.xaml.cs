@@ -9,7 +9,6 @@ using ServicePOS.Properties;
 using ServicePOS.Services;
 using ServicePOS.Models;
 using ServicePOS.Dialogs;
-using ServicePOS.Classes;
 
 namespace ServicePOS.Pages
 {
