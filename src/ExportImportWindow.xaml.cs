@@ -44,7 +44,7 @@ namespace ServicePOS
                 // The duplicate option applies only to import, so it is shown only in that mode.
                 pnlImportOptions.Visibility = Visibility.Visible;
                 txtInfoTitle.Text = "Import Information";
-                txtInfo.Text = "• Select folder containing CSV files to import\n• Files must be named: Invoices.csv, Services.csv, etc.\n• Existing records can be skipped or updated\n• Invalid data rows will be skipped with warnings";
+                txtInfo.Text = "• Select folder containing CSV files to import\n• Files must be named: Invoices.csv, Services.csv, etc., or as an export named them\n• Existing records can be skipped or updated\n• Invalid data rows will be skipped with warnings";
             }
         }
 
@@ -319,8 +319,8 @@ namespace ServicePOS
         /// </summary>
         private void ImportData()
         {
-            // Import looks for fixed names such as Customers.csv, so timestamped export files must
-            // be renamed before importing.
+            // Each table is read from TableName.csv, or else from the newest file an export wrote
+            // for it (TableName_YYYYMMDD_HHMMSS.csv), so an exported folder imports as it stands.
             string folderPath = txtFilePath.Text;
             // A null check state counts as checked, so duplicates are skipped unless the box is
             // clearly unchecked.
@@ -335,7 +335,7 @@ namespace ServicePOS
                 if (chkCustomers.IsChecked == true)
                 {
                     // A missing file is not an error; it adds a zero count to the summary.
-                    var result = ImportCustomers(Path.Combine(folderPath, "Customers.csv"), skipDuplicates);
+                    var result = ImportCustomers(FindCsv(folderPath, "Customers"), skipDuplicates);
                     importedFiles.Add($"Customers: {result.Item1} imported, {result.Item2} skipped");
                     totalImported += result.Item1;
                     totalSkipped += result.Item2;
@@ -344,7 +344,7 @@ namespace ServicePOS
                 // Import Services
                 if (chkServices.IsChecked == true)
                 {
-                    var result = ImportServices(Path.Combine(folderPath, "Services.csv"), skipDuplicates);
+                    var result = ImportServices(FindCsv(folderPath, "Services"), skipDuplicates);
                     importedFiles.Add($"Services: {result.Item1} imported, {result.Item2} skipped");
                     totalImported += result.Item1;
                     totalSkipped += result.Item2;
@@ -355,7 +355,7 @@ namespace ServicePOS
                 {
                     // Expenses have no duplicate check, so importing the same file twice adds
                     // every row again.
-                    var result = ImportExpenses(Path.Combine(folderPath, "Expenses.csv"));
+                    var result = ImportExpenses(FindCsv(folderPath, "Expenses"));
                     importedFiles.Add($"Expenses: {result.Item1} imported, {result.Item2} skipped");
                     totalImported += result.Item1;
                     totalSkipped += result.Item2;
@@ -383,6 +383,15 @@ namespace ServicePOS
                 HandyMessageBox.Show($"Import failed: {ex.Message}", "Error",
                         MessageBoxButton.OK, MessageBoxImage.Error);
             }
+        }
+
+        private static string FindCsv(string folderPath, string tableName)
+        {
+            string plainName = Path.Combine(folderPath, tableName + ".csv");
+            if (File.Exists(plainName) || !Directory.Exists(folderPath))
+                return plainName;
+            // The timestamp sorts by time, so the last name is the newest export.
+            return Directory.GetFiles(folderPath, tableName + "_*.csv").OrderBy(f => f).LastOrDefault() ?? plainName;
         }
 
         /// <summary>
@@ -544,8 +553,8 @@ namespace ServicePOS
         /// </summary>
         private Tuple<int, int> ImportInvoices(string folderPath, bool skipDuplicates)
         {
-            string invoicesFile = Path.Combine(folderPath, "Invoices.csv");
-            string invoiceItemsFile = Path.Combine(folderPath, "InvoiceItems.csv");
+            string invoicesFile = FindCsv(folderPath, "Invoices");
+            string invoiceItemsFile = FindCsv(folderPath, "InvoiceItems");
 
             if (!File.Exists(invoicesFile) || !File.Exists(invoiceItemsFile))
                 return new Tuple<int, int>(0, 0);

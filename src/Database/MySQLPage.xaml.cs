@@ -406,7 +406,7 @@ namespace ServicePOS.Database
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             string url = "https://www.mysql.com/downloads/";
-            System.Diagnostics.Process.Start(url);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo { FileName = url, UseShellExecute = true });
         }
 
         private void txtPassword_KeyDown(object sender, KeyEventArgs e)
