@@ -189,8 +189,8 @@ namespace ServicePOS.Tests
         [Fact]
         public void Import_KeepsNumberDateAndStatusAndLaterSalesSkipTheNumber()
         {
-            int next = InvoiceService.GetAllInvoices().Count + 1;
-            string number = $"INV-{next:D6}";
+            // Once this is imported, the next sale would count its way to this very number.
+            string number = $"INV-{InvoiceService.GetAllInvoices().Count + 2:D6}";
             var issued = new DateTime(2025, 3, 4, 5, 6, 7);
 
             int id = InvoiceService.CreateInvoiceWithDetails(number, issued, 0, 10m, 0m, 0m, 10m, "old", NewUser(), "Refunded", TwoItems());
