@@ -506,7 +506,7 @@ namespace ServicePOS.Data {
         private static void ResetDB() {
             Mouse.OverrideCursor = null;
             if(countError == 0){
-               MsgBox.Show("Error reading database. Default settings have been applied.\nPlease restart the application.", "Database", "Warnign", MessageBoxButton.OK);
+               MsgBox.Show("Error reading database. Default settings have been applied.\nPlease restart the application.", "Database", "Warning", MessageBoxButton.OK);
                countError++;
             }
             Properties.Settings.Default.DatabaseType = "SQLite";

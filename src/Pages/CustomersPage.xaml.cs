@@ -100,15 +100,15 @@ namespace ServicePOS.Pages
         {
             ClearForm();
             pnlDetails.IsEnabled = true;
-            btnSave.IsEnabled = true;
             btnEdit.IsEnabled = false;
             btnDelete.IsEnabled = false;
             // The selection is cleared before the grid's SelectedItem is reset. The
-            // SelectionChanged handler then takes its null branch and leaves the form enabled and
-            // empty for a new entry.
+            // SelectionChanged handler then takes its null branch, which turns btnSave off, so
+            // Save is enabled after that.
             _selectedCustomer = null;
             _isEditMode = false;
             dgCustomers.SelectedItem = null;
+            btnSave.IsEnabled = true;
             txtName.Focus();
         }
 

@@ -49,7 +49,8 @@ namespace ServicePOS.Pages
             cmbCustomer.ItemsSource = _customers;
 
             // تحميل الخدمات
-            _services = ServiceService.GetAllServices();
+            // A deleted service is only marked inactive, and is not sold.
+            _services = ServiceService.GetAllServices().Where(s => s.IsActive).ToList();
             cmbService.ItemsSource = _services;
         }
         #endregion
