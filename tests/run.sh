@@ -2,6 +2,7 @@
 # Builds and runs the tests on a clean checkout: installs MariaDB from Debian's packages if it is
 # missing, starts it on 127.0.0.1, makes the test account, then runs dotnet test.
 set -euo pipefail
+export PATH="$PATH:/usr/sbin:/sbin"
 cd "$(dirname "$0")/.."
 
 if ! command -v mariadbd >/dev/null; then
