@@ -37,7 +37,10 @@ namespace ServicePOS
         /// <summary>
         /// The window has no system chrome, so dragging the header bar is the only way to move it.
         /// </summary>
-        private void Border_MouseDown(object sender, MouseButtonEventArgs e) => DragMove();
+        private void Border_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ChangedButton == MouseButton.Left) DragMove();
+        }
 
         private void btnUpgrade_Click(object sender, RoutedEventArgs e)
         {

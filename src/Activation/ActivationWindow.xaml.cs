@@ -21,7 +21,7 @@ namespace ServicePOS.Activation
 
         private void StackPanel_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.DragMove();
+            if (e.ChangedButton == MouseButton.Left) this.DragMove();
         }
     }
 }

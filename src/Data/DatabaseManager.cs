@@ -18,6 +18,8 @@ namespace ServicePOS.Data {
             // Initialize database settings from config
             string dbTypeStr = Properties.Settings.Default.DatabaseType;
             _dbType = string.IsNullOrEmpty(dbTypeStr) || dbTypeStr == "SQLite" ? DatabaseType.SQLite : DatabaseType.MySQL;
+            // The other readers of the setting take only "SQLite" as SQLite, so an empty type is set to it.
+            if (_dbType == DatabaseType.SQLite) Properties.Settings.Default.DatabaseType = "SQLite";
             // Check current connection strings
             if (_dbType == DatabaseType.SQLite) {
                 string currentSQLiteString = Properties.Settings.Default.SQLiteString;
@@ -66,7 +68,8 @@ namespace ServicePOS.Data {
         }
 
         public static IDbConnection GetConnection() {
-            if (Properties.Settings.Default.DatabaseType == "SQLite") {
+            // An empty type means SQLite, as InitializeDatabase reads it.
+            if (string.IsNullOrEmpty(Properties.Settings.Default.DatabaseType) || Properties.Settings.Default.DatabaseType == "SQLite") {
                 return new SQLiteConnection(Properties.Settings.Default.SQLiteString);
             }
             return new MySqlConnection(Properties.Settings.Default.MySQLString);
@@ -457,7 +460,8 @@ namespace ServicePOS.Data {
                 }
             }
             catch (Exception) {
-                ResetDB();
+                // The caller reports the failure; the stored connection settings stay as they are.
+                throw;
             }
         }
 

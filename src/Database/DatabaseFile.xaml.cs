@@ -31,7 +31,8 @@ namespace ServicePOS.Database
         /// </summary>
         private void StackPanel_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            DragMove();
+            // DragMove works only while the left button is down.
+            if (e.ChangedButton == MouseButton.Left) DragMove();
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)

@@ -26,11 +26,10 @@ namespace ServicePOS.Database
                         }
                         command.ExecuteNonQuery();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        // Failures are shown to the user and swallowed, so callers cannot tell
-                        // whether the command ran.
-                        MsgBox.Show(ex.Message, "Database Error", "Error");
+                        // The caller shows the failure, so it does not go on as if the data were saved.
+                        throw;
                     }
                     finally
                     {

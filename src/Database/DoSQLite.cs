@@ -32,9 +32,10 @@ namespace ServicePOS.Database
                         // closes it.
                         command.ExecuteNonQuery();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        MsgBox.Show(ex.Message, "Database Error", "Error");
+                        // The caller shows the failure, so it does not go on as if the data were saved.
+                        throw;
                     }
 
                 }
@@ -134,9 +135,9 @@ namespace ServicePOS.Database
                         // counter is not reset.
                         command.ExecuteNonQuery();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        MsgBox.Show(ex.Message, "Database Error", "Error");
+                        throw;
                     }
                     
                 }

@@ -58,9 +58,10 @@ namespace ServicePOS.Database
             _snackbarTimer.Tick += (s, e) =>
             {
                 _snackbarTimer.Stop();
-                // Visibility is collapsed straight away, so the fade-out animation is not seen.
-                Snackbar.BeginAnimation(OpacityProperty, new DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(200)));
-                Snackbar.Visibility = Visibility.Collapsed;
+                // Visibility is collapsed once the fade-out has run, so the fade is seen.
+                var fadeOut = new DoubleAnimation(1, 0, TimeSpan.FromMilliseconds(200));
+                fadeOut.Completed += (_, _) => Snackbar.Visibility = Visibility.Collapsed;
+                Snackbar.BeginAnimation(OpacityProperty, fadeOut);
             };
             _snackbarTimer.Start();
         }

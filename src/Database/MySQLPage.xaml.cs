@@ -210,16 +210,15 @@ namespace ServicePOS.Database
                     ";Database=" + dbname + ";Uid=" + txtUid.Text +
                     ";Pwd=" + txtPassword.Password + "; SslMode=Preferred;";
                 // Abre la nueva conexión.
-                var conn = new MySqlConnection(str);
-                // This connection is not in a using block, so an exception between Open and Close
-                // leaves it open until it is collected.
+                using var conn = new MySqlConnection(str);
+                // The using declaration closes the connection on every path, the catch included.
                 conn.Open();
 
                 using (var cmd = new MySqlCommand("SELECT COUNT(*) FROM AppInfo WHERE " +
                     "AppName = 'EasyServices' AND SchemaVersion = 1;", conn))
                 {
                     // The row count must be exactly 1. Duplicate AppInfo rows count as invalid,
-                    // and so does no row, which shows no message at all.
+                    // and so does no row.
                     var exists = (long)cmd.ExecuteScalar() == 1;
 
                     if (exists)
@@ -245,10 +244,10 @@ namespace ServicePOS.Database
                                 txtTip.Visibility = Visibility.Hidden;
                             }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
                         }
-                        else
-                        {
-                            MsgBox.Show("Invalid connection or database!", "Database Tool", MsgIcon.error, MessageBoxButton.OK);
-                        }
+                    }
+                    else
+                    {
+                        MsgBox.Show("Invalid connection or database!", "Database Tool", MsgIcon.error, MessageBoxButton.OK);
                     }
                 }
 
@@ -291,11 +290,11 @@ namespace ServicePOS.Database
                 var str = "select SCHEMA_NAME from information_schema.SCHEMATA;";
 
                 // Crea una nueva conexión.
-                var conn = new MySqlConnection("Server=" + txtServer.Text +
+                using var conn = new MySqlConnection("Server=" + txtServer.Text +
                         ";Port=" + txtPort.Text + ";Uid=" + txtUid.Text +
                         ";Pwd=" + txtPassword.Password + ";");
                 // Crea un nuevo comando.
-                var cmd = new MySqlCommand(str, conn);
+                using var cmd = new MySqlCommand(str, conn);
                 // Abre la nueva conexión.
                 if (conn.State != ConnectionState.Open)
                 {
@@ -304,7 +303,7 @@ namespace ServicePOS.Database
 
                 var dbtable = new DataTable();
                 // Rellena la tabla si trae algún resultado.
-                MySqlDataAdapter adapter = new MySqlDataAdapter(cmd);
+                using MySqlDataAdapter adapter = new MySqlDataAdapter(cmd);
                 adapter.Fill(dbtable);
 
                 // Elimina los resultados anteriores.    
@@ -369,11 +368,11 @@ namespace ServicePOS.Database
                 var str = "DROP DATABASE `" + txtDB.Text.Replace("`", "``") + "`;";
 
                 // Crea una nueva conexión.
-                var conn = new MySqlConnection("Server=" + txtServer.Text + 
+                using var conn = new MySqlConnection("Server=" + txtServer.Text + 
                     ";Port=" + txtPort.Text + ";Uid=" + txtUid.Text + 
                     ";Pwd=" + txtPassword.Password + ";");
                 // Crea un nuevo comando.
-                var cmd = new MySqlCommand(str, conn);
+                using var cmd = new MySqlCommand(str, conn);
                 // Abre la nueva conexión.
                 if (conn.State != ConnectionState.Open)
                 {

@@ -26,8 +26,8 @@ namespace ServicePOS.UpdateApp {
                     string root = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)) + @"Temp\";
                     if (!Directory.Exists(root)) {
                         Directory.CreateDirectory(root);
-                        path = root;
                     }
+                    path = root;
                 }
                 StartDownloadint();
             }

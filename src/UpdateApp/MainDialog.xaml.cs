@@ -12,7 +12,7 @@ namespace ServicePOS.UpdateApp {
         }
 
         private void StackPanel_MouseDown(object sender, MouseButtonEventArgs e) {
-            DragMove();
+            if (e.ChangedButton == MouseButton.Left) DragMove();
         }
     }
 }

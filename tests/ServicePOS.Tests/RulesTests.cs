@@ -1,10 +1,14 @@
 using System;
+using System.Data.SQLite;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using ServicePOS.Activation;
+using ServicePOS.Data;
 using ServicePOS.Helpers;
+using ServicePOS.Properties;
 using ServicePOS.QRCodes;
 using ServicePOS.Resources;
 using Xunit;
@@ -55,6 +59,27 @@ namespace ServicePOS.Tests
 
             Assert.True(SecurityHelper.VerifyPassword("admin123", hash.ToUpperInvariant()));
             Assert.False(SecurityHelper.VerifyPassword("admin124", hash));
+
+            // Salted: equal passwords hash apart. A hash stored before salting still verifies.
+            Assert.NotEqual(hash, SecurityHelper.HashPassword("admin123"));
+            string unsalted = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes("admin123")));
+            Assert.True(SecurityHelper.VerifyPassword("admin123", unsalted));
+            Assert.False(SecurityHelper.VerifyPassword("admin124", unsalted));
+        }
+
+        [Fact]
+        public void DatabaseManager_EmptyTypeIsSQLiteAndAFailedSettingReachesTheCaller()
+        {
+            string missing = $"Data Source={Path.Combine(Path.GetTempPath(), $"servicepos-none-{Guid.NewGuid():N}", "x.db")};Version=3;";
+            Settings.Default.DatabaseType = "";
+            Settings.Default.SQLiteString = missing;
+
+            using (var connection = DatabaseManager.GetConnection())
+                Assert.IsType<SQLiteConnection>(connection);
+
+            // The database's own error, with the connection settings left as they were.
+            Assert.Throws<SQLiteException>(() => DatabaseManager.SetSetting("TaxRate", "15"));
+            Assert.Equal(missing, Settings.Default.SQLiteString);
         }
     }
 }
