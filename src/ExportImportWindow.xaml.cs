@@ -5,6 +5,7 @@ using ServicePOS.Services;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -192,23 +193,27 @@ namespace ServicePOS
         private void ExportInvoices(string fileName)
         {
             var invoices = InvoiceService.GetAllInvoices();
+            // The customer is named as well, because an imported customer gets a new id. Amounts
+            // are written in the invariant culture, so a decimal comma cannot split a field.
+            var customerNames = CustomerService.GetAllCustomers().ToDictionary(c => c.Id, c => c.Name);
             var sb = new StringBuilder();
             // The column order must match the indexes ImportInvoices reads: 0 number, 1 customer,
-            // 2 date, 3 to 6 amounts, 7 notes, 9 status.
-            sb.AppendLine("InvoiceNumber,CustomerId,IssueDate,SubTotal,DiscountAmount,TaxAmount,Total,Notes,UserId,Status");
+            // 2 date, 3 to 6 amounts, 7 notes, 9 status, 10 customer name.
+            sb.AppendLine("InvoiceNumber,CustomerId,IssueDate,SubTotal,DiscountAmount,TaxAmount,Total,Notes,UserId,Status,CustomerName");
 
             foreach (var invoice in invoices)
             {
                 sb.AppendLine($"{EscapeCsv(invoice.InvoiceNumber)}," +
                              $"{invoice.CustomerId}," +
                              $"{invoice.IssueDate:yyyy-MM-dd HH:mm:ss}," +
-                             $"{invoice.SubTotal}," +
-                             $"{invoice.DiscountAmount}," +
-                             $"{invoice.TaxAmount}," +
-                             $"{invoice.Total}," +
+                             $"{invoice.SubTotal.ToString(CultureInfo.InvariantCulture)}," +
+                             $"{invoice.DiscountAmount.ToString(CultureInfo.InvariantCulture)}," +
+                             $"{invoice.TaxAmount.ToString(CultureInfo.InvariantCulture)}," +
+                             $"{invoice.Total.ToString(CultureInfo.InvariantCulture)}," +
                              $"{EscapeCsv(invoice.Notes)}," +
                              $"{invoice.UserId}," +
-                             $"{EscapeCsv(invoice.Status)}");
+                             $"{EscapeCsv(invoice.Status)}," +
+                             $"{EscapeCsv(customerNames.GetValueOrDefault(invoice.CustomerId))}");
             }
 
             File.WriteAllText(fileName, sb.ToString(), Encoding.UTF8);
@@ -243,11 +248,11 @@ namespace ServicePOS
                                          $"{rdr["ServiceId"]}," +
                                          $"{EscapeCsv(rdr["ServiceName"].ToString())}," +
                                          $"{EscapeCsv(rdr["Description"]?.ToString())}," +
-                                         $"{rdr["Quantity"]}," +
-                                         $"{rdr["UnitPrice"]}," +
-                                         $"{rdr["DiscountPercent"]}," +
-                                         $"{rdr["TaxPercent"]}," +
-                                         $"{rdr["Total"]}");
+                                         $"{Convert.ToString(rdr["Quantity"], CultureInfo.InvariantCulture)}," +
+                                         $"{Convert.ToString(rdr["UnitPrice"], CultureInfo.InvariantCulture)}," +
+                                         $"{Convert.ToString(rdr["DiscountPercent"], CultureInfo.InvariantCulture)}," +
+                                         $"{Convert.ToString(rdr["TaxPercent"], CultureInfo.InvariantCulture)}," +
+                                         $"{Convert.ToString(rdr["Total"], CultureInfo.InvariantCulture)}");
                         }
                     }
                 }
@@ -266,7 +271,7 @@ namespace ServicePOS
             {
                 sb.AppendLine($"{EscapeCsv(service.Name)}," +
                              $"{EscapeCsv(service.Description)}," +
-                             $"{service.Price}," +
+                             $"{service.Price.ToString(CultureInfo.InvariantCulture)}," +
                              $"{(service.IsActive ? 1 : 0)}");
             }
 
@@ -306,7 +311,7 @@ namespace ServicePOS
                              $"{EscapeCsv(expense.CategoryName)}," +
                              $"{EscapeCsv(expense.Type)}," +
                              $"{(expense.IsDirect ? 1 : 0)}," +
-                             $"{expense.Amount}," +
+                             $"{expense.Amount.ToString(CultureInfo.InvariantCulture)}," +
                              $"{EscapeCsv(expense.Description)}," +
                              $"{EscapeCsv(expense.Notes)}");
             }
@@ -403,7 +408,7 @@ namespace ServicePOS
             if (!File.Exists(fileName))
                 return new Tuple<int, int>(0, 0);
 
-            var lines = File.ReadAllLines(fileName, Encoding.UTF8);
+            var lines = ReadCsvRecords(fileName);
             int imported = 0, skipped = 0;
 
             for (int i = 1; i < lines.Length; i++)
@@ -459,7 +464,7 @@ namespace ServicePOS
             if (!File.Exists(fileName))
                 return new Tuple<int, int>(0, 0);
 
-            var lines = File.ReadAllLines(fileName, Encoding.UTF8);
+            var lines = ReadCsvRecords(fileName);
             int imported = 0, skipped = 0;
 
             for (int i = 1; i < lines.Length; i++)
@@ -484,7 +489,7 @@ namespace ServicePOS
                     {
                         Name = name,
                         Description = values[1],
-                        Price = decimal.Parse(values[2]),
+                        Price = decimal.Parse(values[2], CultureInfo.InvariantCulture),
                         IsActive = values[3] == "1"
                     };
 
@@ -509,7 +514,7 @@ namespace ServicePOS
             if (!File.Exists(fileName))
                 return new Tuple<int, int>(0, 0);
 
-            var lines = File.ReadAllLines(fileName, Encoding.UTF8);
+            var lines = ReadCsvRecords(fileName);
             int imported = 0, skipped = 0;
 
             for (int i = 1; i < lines.Length; i++)
@@ -529,7 +534,7 @@ namespace ServicePOS
                         CategoryID = category.CategoryID,
                         Type = values[2],
                         IsDirect = values[3] == "1",
-                        Amount = decimal.Parse(values[4]),
+                        Amount = decimal.Parse(values[4], CultureInfo.InvariantCulture),
                         Description = values[5],
                         Notes = values[6],
                         UserId = SessionManager.CurrentUser.Id
@@ -559,8 +564,8 @@ namespace ServicePOS
             if (!File.Exists(invoicesFile) || !File.Exists(invoiceItemsFile))
                 return new Tuple<int, int>(0, 0);
 
-            var invoiceLines = File.ReadAllLines(invoicesFile, Encoding.UTF8);
-            var itemLines = File.ReadAllLines(invoiceItemsFile, Encoding.UTF8);
+            var invoiceLines = ReadCsvRecords(invoicesFile);
+            var itemLines = ReadCsvRecords(invoiceItemsFile);
 
             int imported = 0, skipped = 0;
 
@@ -622,11 +627,11 @@ namespace ServicePOS
                             ServiceId = string.IsNullOrEmpty(itemData[1]) ? (int?)null : int.Parse(itemData[1]),
                             ServiceName = itemData[2],
                             Description = itemData[3],
-                            Quantity = decimal.Parse(itemData[4]),
-                            UnitPrice = decimal.Parse(itemData[5]),
-                            DiscountPercent = decimal.Parse(itemData[6]),
-                            TaxPercent = decimal.Parse(itemData[7]),
-                            Total = decimal.Parse(itemData[8])
+                            Quantity = decimal.Parse(itemData[4], CultureInfo.InvariantCulture),
+                            UnitPrice = decimal.Parse(itemData[5], CultureInfo.InvariantCulture),
+                            DiscountPercent = decimal.Parse(itemData[6], CultureInfo.InvariantCulture),
+                            TaxPercent = decimal.Parse(itemData[7], CultureInfo.InvariantCulture),
+                            Total = decimal.Parse(itemData[8], CultureInfo.InvariantCulture)
                         });
                     }
 
@@ -634,11 +639,13 @@ namespace ServicePOS
                     InvoiceService.CreateInvoiceWithDetails(
                         invoiceNumber,
                         issueDate,
-                        string.IsNullOrEmpty(values[1]) ? (int?)null : int.Parse(values[1]),
-                        decimal.Parse(values[3]),
-                        decimal.Parse(values[4]),
-                        decimal.Parse(values[5]),
-                        decimal.Parse(values[6]),
+                        // A named customer is found by name, since it has a new id once imported.
+                        values.Length > 10 && values[10] != "" ? CustomerService.GetAllCustomers().First(c => c.Name == values[10]).Id
+                            : string.IsNullOrEmpty(values[1]) ? (int?)null : int.Parse(values[1]),
+                        decimal.Parse(values[3], CultureInfo.InvariantCulture),
+                        decimal.Parse(values[4], CultureInfo.InvariantCulture),
+                        decimal.Parse(values[5], CultureInfo.InvariantCulture),
+                        decimal.Parse(values[6], CultureInfo.InvariantCulture),
                         values[7],
                         SessionManager.CurrentUser.Id,
                         status,
@@ -669,6 +676,35 @@ namespace ServicePOS
                 return $"\"{value.Replace("\"", "\"\"")}\"";
 
             return value;
+        }
+
+        /// <summary>
+        /// Splits the file into records at line breaks outside quotes, so a quoted field keeps its
+        /// line breaks.
+        /// </summary>
+        private static string[] ReadCsvRecords(string fileName)
+        {
+            var records = new List<string>();
+            var current = new StringBuilder();
+            bool inQuotes = false;
+            foreach (char c in File.ReadAllText(fileName, Encoding.UTF8))
+            {
+                if (c == '"')
+                    inQuotes = !inQuotes;
+                if (!inQuotes && (c == '\r' || c == '\n'))
+                {
+                    if (c == '\n')
+                    {
+                        records.Add(current.ToString());
+                        current.Clear();
+                    }
+                    continue;
+                }
+                current.Append(c);
+            }
+            if (current.Length > 0)
+                records.Add(current.ToString());
+            return records.ToArray();
         }
 
         /// <summary>

@@ -233,7 +233,10 @@ namespace ServicePOS.Pages
             }
         }
 
-        private void DisplayLogo(byte[] logoData)
+        /// <summary>
+        /// Returns false when the bytes cannot be decoded as an image; the error is shown here.
+        /// </summary>
+        private bool DisplayLogo(byte[] logoData)
         {
             try
             {
@@ -252,10 +255,12 @@ namespace ServicePOS.Pages
                 // Update logo info
                 double sizeKb = logoData.Length / 1024.0;
                 txtLogoInfo.Text = $"Logo loaded ({sizeKb:N1} KB)";
+                return true;
             }
             catch (Exception ex)
             {
                 HandyMessageBox.Show($"Error displaying logo: {ex.Message}", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
             }
         }
 
@@ -285,10 +290,11 @@ namespace ServicePOS.Pages
 
                     // The bytes are only held in memory here; nothing is written until Save
                     // Company Information.
-                    _newLogoData = File.ReadAllBytes(openFileDialog.FileName);
-                    // If decoding fails, DisplayLogo shows its own error, but _newLogoData is
-                    // still set and the success message below still appears.
-                    DisplayLogo(_newLogoData);
+                    var logoData = File.ReadAllBytes(openFileDialog.FileName);
+                    // If decoding fails, DisplayLogo shows its own error and nothing is kept.
+                    if (!DisplayLogo(logoData))
+                        return;
+                    _newLogoData = logoData;
 
                     HandyMessageBox.Show("Logo uploaded successfully. Click 'Save Company Information' to apply changes.", 
                         "Success", MessageBoxButton.OK, MessageBoxImage.Information);

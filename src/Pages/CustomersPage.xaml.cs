@@ -143,9 +143,8 @@ namespace ServicePOS.Pages
             
             // The duplicate check compares against the cached list loaded at the last
             // LoadCustomers, not a fresh query. In edit mode the customer being edited is excluded
-            // so keeping its own phone is allowed. An empty phone counts as a value too: with a
-            // blank box, any stored customer whose phone is an empty string causes a rejection.
-            if (_allCustomers.Any(c => c.Phone == txtPhone.Text.Trim() && !(_isEditMode && _selectedCustomer != null && c.Id == _selectedCustomer.Id)))
+            // so keeping its own phone is allowed. A blank phone is optional and never a duplicate.
+            if (txtPhone.Text.Trim() != "" && _allCustomers.Any(c => c.Phone == txtPhone.Text.Trim() && !(_isEditMode && _selectedCustomer != null && c.Id == _selectedCustomer.Id)))
             {
                 HandyMessageBox.Show("Phone number already exists.", "Validation Error",
                     MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -49,8 +49,8 @@ namespace ServicePOS.Pages
                 FROM Invoices i
                 LEFT JOIN Customers c ON i.CustomerId = c.Id
                 WHERE Status Like '%{EscapeSql(status)}%' 
-                    AND IssueDate BETWEEN '{dpFromDate.SelectedDate.Value.Date:yyyy-MM-dd}' 
-                    AND '{dpToDate.SelectedDate.Value.Date:yyyy-MM-dd 23:59:59}'
+                    AND IssueDate BETWEEN '{(dpFromDate.SelectedDate ?? DateTime.MinValue).Date:yyyy-MM-dd}' 
+                    AND '{(dpToDate.SelectedDate ?? DateTime.MaxValue).Date:yyyy-MM-dd 23:59:59}'
                 ORDER BY i.IssueDate DESC";
 
             _fullTable = InvoiceService.GetAllInvoicesWithDetailsToDB(sql);
@@ -139,7 +139,8 @@ namespace ServicePOS.Pages
 
             try
             {
-                if (Properties.Settings.Default.PrintType == "Letter")
+                // As on the sale, an A4 print type takes the letter layout too.
+                if (Properties.Settings.Default.PrintType == "Letter" || Properties.Settings.Default.PrintType == "A4")
                 {
                     var printWindow = new PrintLetter(_invoiceId);
                     printWindow.ShowDialog();

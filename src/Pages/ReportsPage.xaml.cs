@@ -196,8 +196,8 @@ namespace ServicePOS.Pages
                 GROUP BY {groupByClause}
                 ORDER BY {groupByClause}";
 
-            // Execute query
-            _reportData = new DataTable();
+            // Execute query. The table replaces the shown report only once it has loaded.
+            var reportData = new DataTable();
 
             using (IDbConnection conn = DatabaseManager.GetConnection())
             {
@@ -218,11 +218,12 @@ namespace ServicePOS.Pages
 
                     using (IDataReader reader = cmd.ExecuteReader())
                     {
-                        _reportData.Load(reader);
+                        reportData.Load(reader);
                     }
                 }
             }
 
+            _reportData = reportData;
             DisplayReport();
         }
 
@@ -427,9 +428,9 @@ namespace ServicePOS.Pages
                 foreach (var item in row.ItemArray)
                 {
                     string value = item.ToString();
-                    // Fields with a comma or quote are wrapped in quotes and inner quotes are
-                    // doubled. For example, a"b,c becomes "a""b,c".
-                    if (value.Contains(",") || value.Contains("\""))
+                    // Fields with a comma, quote or line break are wrapped in quotes and inner quotes
+                    // are doubled. For example, a"b,c becomes "a""b,c".
+                    if (value.Contains(",") || value.Contains("\"") || value.Contains("\n"))
                         value = $"\"{value.Replace("\"", "\"\"")}\"";
                     values.Add(value);
                 }

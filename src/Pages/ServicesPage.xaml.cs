@@ -1,5 +1,7 @@
+using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -207,11 +209,20 @@ namespace ServicePOS.Pages
                 };
 
                 // Editing needs both the flag and a selection. Otherwise the form is saved as a
-                // new service, and the duplicate-name check runs only in that add branch.
+                // new service. Both branches refuse the name of another stored service.
                 if (_isEditMode && _selectedService != null)
                 {
                     // Update existing service
                     service.Id = _selectedService.Id;
+
+                    // A rename is checked like a new name; keeping the service's own name is not.
+                    if (!string.Equals(service.Name, _selectedService.Name, StringComparison.OrdinalIgnoreCase)
+                        && CountServicesByName("SELECT count(Name) FROM Services WHERE Name = @Name;", service.Name) > 0)
+                    {
+                        HandyMessageBox.Show("This service already exists.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        txtServiceName.Focus();
+                        return;
+                    }
 
                     if (ServiceService.UpdateService(service))
                     {
@@ -383,11 +394,12 @@ namespace ServicePOS.Pages
                             MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Every exception from the permanent delete is reported as an invoice
-                    // reference, whatever its real cause.
-                    HandyMessageBox.Show("Cannot delete this service because it is part of an issued invoice.", "Error",
+                    // Only a foreign-key refusal means an issued invoice still refers to the
+                    // service; any other failure is shown as it is.
+                    bool usedByInvoice = ex is SQLiteException { ResultCode: SQLiteErrorCode.Constraint } || ex is MySqlException { Number: 1451 };
+                    HandyMessageBox.Show(usedByInvoice ? "Cannot delete this service because it is part of an issued invoice." : $"Error deleting service: {ex.Message}", "Error",
                             MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }

@@ -52,8 +52,8 @@ namespace ServicePOS.Pages
         }
 
         /// <summary>
-        /// Printers are filled on Loaded instead of in the constructor. Each Loaded event appends
-        /// every queue again, so a page that is loaded twice lists each printer twice.
+        /// Printers are filled on Loaded instead of in the constructor. Each Loaded event lists
+        /// the queues afresh, so a page that is loaded twice lists each printer once.
         /// </summary>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
@@ -70,19 +70,21 @@ namespace ServicePOS.Pages
         {
             try
             {
-                LocalPrintServer printServer = new LocalPrintServer();
+                using LocalPrintServer printServer = new LocalPrintServer();
                 // Lists both local queues and connected (network) queues. Only the queue names are
                 // kept as combo items.
-                var printers = printServer.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections }); 
+                using var printers = printServer.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections }); 
+                cmbPrinters.Items.Clear();
                 foreach (PrintQueue printer in printers)
                 {
                     cmbPrinters.Items.Add(printer.Name);
+                    printer.Dispose();
                 }
                 CheckPrinterExist();
 
                 chkShowPrintDialog.IsChecked = Settings.Default.ShowPrintDialog;
-                // Any PrintType other than "Letter" leaves the box unchecked, which means thermal.
-                chkPrintType.IsChecked = Settings.Default.PrintType == "Letter" ? true : false;
+                // Any PrintType other than "Letter" or "A4" leaves the box unchecked, which means thermal.
+                chkPrintType.IsChecked = Settings.Default.PrintType == "Letter" || Settings.Default.PrintType == "A4" ? true : false;
                 chkPrintLogo.IsChecked = Settings.Default.PrintLogo ? true : false;
                 txtTopMargin.Text = Settings.Default.TopMargin.ToString();
                 txtBottomMargin.Text = Settings.Default.BottomMargin.ToString();
