@@ -13,10 +13,11 @@ namespace ServicePOS
             {
                 var printDialog = new PrintDialog();
 
-                if (!string.IsNullOrEmpty(printerName))
+                // Both are released once the grid has been printed.
+                using var printServer = new PrintServer();
+                using var printQueue = string.IsNullOrEmpty(printerName) ? null : new PrintQueue(printServer, printerName);
+                if (printQueue != null)
                 {
-                    var printServer = new PrintServer();
-                    var printQueue = new PrintQueue(printServer, printerName);
                     printDialog.PrintQueue = printQueue;
                 }
 

@@ -237,8 +237,8 @@ namespace ServicePOS.Pages
 
             if (Properties.Settings.Default.EncodingType == "TlvBase64")
             {
-                var output = ZATCA.GenerateZatcaQr(_company, _vatNumber, DateTime.UtcNow, payload.PaidAmount, payload.VatAmount);
-                Bitmap bitmap = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(output, QRCodeGenerator.ECCLevel.Q))
+                var output = ZATCA.GenerateZatcaQr(_company, _vatNumber, _invoice.IssueDate.ToUniversalTime(), payload.PaidAmount, payload.VatAmount);
+                using Bitmap bitmap = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(output, QRCodeGenerator.ECCLevel.Q))
                                     .GetGraphic(20);
                 return BitmapToBitmapImage(bitmap);
             }
@@ -246,14 +246,14 @@ namespace ServicePOS.Pages
             {
                 var signedString = SignedEncoding.GenerateSignedQrPayload(payload);
 
-                Bitmap bitmap = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(signedString, QRCodeGenerator.ECCLevel.Q))
+                using Bitmap bitmap = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(signedString, QRCodeGenerator.ECCLevel.Q))
                     .GetGraphic(20);
                 return BitmapToBitmapImage(bitmap);
             }
             else if (Properties.Settings.Default.EncodingType == "Base64")
             {
                 var resultBase64 = BaseEncoding.Base64Encode($"Seller: {_company}\nVat No. {_vatNumber}\nInvoice No. {_invoice.InvoiceNumber}\nPaid Amount: {payload.PaidAmount}\nVAT Amount: {payload.VatAmount}");
-                Bitmap bitmap = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(resultBase64, QRCodeGenerator.ECCLevel.Q))
+                using Bitmap bitmap = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(resultBase64, QRCodeGenerator.ECCLevel.Q))
                     .GetGraphic(20);
 
                 return BitmapToBitmapImage(bitmap);
@@ -262,7 +262,7 @@ namespace ServicePOS.Pages
             {
                 var QR_Content = $"Seller: {_company}\nVat No. {_vatNumber}\nInvoice No. {_invoice.InvoiceNumber}\nPaid Amount: {payload.PaidAmount}\nVAT Amount: {payload.VatAmount}";
 
-                Bitmap bitmap = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(QR_Content, QRCodeGenerator.ECCLevel.Q))
+                using Bitmap bitmap = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(QR_Content, QRCodeGenerator.ECCLevel.Q))
                                         .GetGraphic(20);
 
                 return BitmapToBitmapImage(bitmap);

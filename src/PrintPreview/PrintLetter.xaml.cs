@@ -40,12 +40,11 @@ namespace ServicePOS.PrintPreview
         /// </summary>
         public PrintLetter(int invoiceId)
         {
+            // Captured before SetReceiptLanguage replaces it, so OnClosed restores the culture in
+            // effect before the window opened.
+            _originalUICulture = Thread.CurrentThread.CurrentUICulture;
             SetReceiptLanguage();
             InitializeComponent();
-            // This captures the culture only after SetReceiptLanguage has already replaced it, so
-            // OnClosed restores the receipt culture, not the one in effect before the window
-            // opened.
-            _originalUICulture = Thread.CurrentThread.CurrentUICulture;
             _invoiceId = invoiceId;
         }
         private void Page_Loaded(object sender, RoutedEventArgs e)
@@ -117,10 +116,10 @@ namespace ServicePOS.PrintPreview
                 // Local queues and connected network queues are both listed. Only the queue names
                 // are stored in the combo box, and PrintFlowDocument looks each name up again when
                 // printing.
-                LocalPrintServer printServer = new LocalPrintServer();
+                using LocalPrintServer printServer = new LocalPrintServer();
 
                 // Retrieving collection of local printer on user machine
-                PrintQueueCollection localPrinterCollection =
+                using PrintQueueCollection localPrinterCollection =
                     printServer.GetPrintQueues(new[]
                     {
                         EnumeratedPrintQueueTypes.Local,
@@ -131,6 +130,7 @@ namespace ServicePOS.PrintPreview
                 foreach (PrintQueue printer in localPrinterCollection)
                 {
                     cmbPrinters.Items.Add(printer.Name);
+                    printer.Dispose();
                 }
                 // Any stored value other than "A4", including an empty one, selects Letter (index
                 // 1).
@@ -290,12 +290,15 @@ namespace ServicePOS.PrintPreview
         }
         private void BtnPrint_Click(object sender, RoutedEventArgs e)
         {
-            // The window closes after PrintInvoice returns for any reason, including a missing
-            // printer, an invalid copy count, or the user answering No.
-            PrintInvoice();
-            this.Close();
+            // The window closes after PrintInvoice, also when the user answers No. It stays open
+            // on a missing printer or an invalid copy count, so the message can be read.
+            if (PrintInvoice())
+                this.Close();
         }
-        private void PrintInvoice()
+        /// <summary>
+        /// Returns false when the printer or the copy count is refused.
+        /// </summary>
+        private bool PrintInvoice()
         {
             if (string.IsNullOrEmpty(cmbPrinters.Text))
             {
@@ -308,7 +311,7 @@ namespace ServicePOS.PrintPreview
                         this.blPrinterSaved.Visibility = Visibility.Hidden;
                     }));
                 });
-                return;
+                return false;
             }
             // The value is truncated toward zero before the check. For example, 2.7 becomes 2
             // copies, and anything below 1 is rejected.
@@ -319,13 +322,14 @@ namespace ServicePOS.PrintPreview
                 if (HandyMessageBox.Show(message, "Printer", MessageBoxButton.YesNo,
                    MessageBoxImage.Asterisk) == MessageBoxResult.No)
                 {
-                    return;
+                    return true;
                 }
                 // Each copy is a separate print job that goes through the same document paginator.
                 for (var i = 0; i < copies; i++)
                 {
                     PrintFlowDocument(MainFlowDoc);
                 }
+                return true;
             }
             else
             {
@@ -338,14 +342,16 @@ namespace ServicePOS.PrintPreview
                         this.blPrinterSaved.Visibility = Visibility.Hidden;
                     }));
                 });
+                return false;
             }
         }
         public void PrintFlowDocument(FlowDocument doc)
         {
-            LocalPrintServer printServer = new LocalPrintServer();
-            // A name that is not a local queue makes GetPrintQueue throw. Nothing here catches
-            // that, so the exception reaches the Click or KeyDown handler.
-            PrintQueue printerQueue = printServer.GetPrintQueue(cmbPrinters.Text);
+            using LocalPrintServer printServer = new LocalPrintServer();
+            // The queue is taken from the same list the combo box was filled from, so a connected
+            // network printer is found as well as a local one.
+            using PrintQueueCollection printQueues = printServer.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections });
+            using PrintQueue printerQueue = printQueues.First(queue => queue.Name == cmbPrinters.Text);
             PrintDialog printDialog = new PrintDialog
             {
                 PrintQueue = printerQueue,
@@ -360,9 +366,8 @@ namespace ServicePOS.PrintPreview
             // Shortcuts  //
             // ////////////
             //F12 => Print
-            if (e.Key == Key.F12)
+            if (e.Key == Key.F12 && PrintInvoice())
             {
-                PrintInvoice();
                 this.Close();
             }
         }
@@ -385,13 +390,6 @@ namespace ServicePOS.PrintPreview
         {
             // Header
             company = CompanyService.GetCompany();
-            // With no company row, none of the header, the notes, the footer or the logo is filled
-            // in. GenerateQRCode will then throw on company and show its own error.
-            if (company == null)
-            {
-                return;
-            }
-            txtInvoiceType.Text = company.InvoiceType;
             txtInvoiceNo.Text = invoice.InvoiceNumber;
 
             // Load Date According to it's culture, either Hijri or Gregorian
@@ -413,6 +411,13 @@ namespace ServicePOS.PrintPreview
             {
                 txtInvoiceValidity.Foreground = Brushes.Red;
             }
+            // With no company row, none of the header, the notes, the footer or the logo is filled
+            // in. GenerateQRCode will then throw on company and show its own error.
+            if (company == null)
+            {
+                return;
+            }
+            txtInvoiceType.Text = company.InvoiceType;
             txtCompanyName.Text = company.Name;
             string details = string.Empty;
 
@@ -453,7 +458,7 @@ namespace ServicePOS.PrintPreview
         {
             // Nothing is loaded unless the setting is on and the logo has bytes. The image stays
             // collapsed, or visible but empty if shown by the checkbox.
-            if (Properties.Settings.Default.PrintLogo && company.Logo != null && company.Logo.Length > 0)
+            if (Properties.Settings.Default.PrintLogo && company?.Logo != null && company.Logo.Length > 0)
             {
                 var bitmapImage = new BitmapImage();
                 bitmapImage.BeginInit();
@@ -566,16 +571,15 @@ namespace ServicePOS.PrintPreview
 
             if (Properties.Settings.Default.EncodingType == "TlvBase64")
             {
-                // This branch passes the current UTC time, not the invoice's IssueDate, as the
-                // timestamp encoded in the QR code.
-                string base64TlvQr = ZATCA.GenerateZatcaQr(company.Name, company.VATNumber, DateTime.UtcNow,
+                // The QR carries the invoice's own issue time, in UTC.
+                string base64TlvQr = ZATCA.GenerateZatcaQr(company.Name, company.VATNumber, invoice.IssueDate.ToUniversalTime(),
                    qrPayload.PaidAmount, qrPayload.VatAmount);
 
                 var qrGenerator = new QRCoder.QRCodeGenerator();
                 // Error-correction level Q and 20 pixels per module are used in every branch. The
                 // 110-unit Image scales the bitmap down to fit.
                 var qrCode = qrGenerator.CreateQrCode(base64TlvQr, QRCoder.QRCodeGenerator.ECCLevel.Q);
-                var qrCodeImage = new QRCoder.QRCode(qrCode).GetGraphic(20);
+                using var qrCodeImage = new QRCoder.QRCode(qrCode).GetGraphic(20);
                 return BitmapToBitmapImage(qrCodeImage);
 
             }
@@ -584,7 +588,7 @@ namespace ServicePOS.PrintPreview
                 string signedBase64 = SignedEncoding.GenerateSignedQrPayload(qrPayload);
                 var qrGenerator = new QRCoder.QRCodeGenerator();
                 var qrCode = qrGenerator.CreateQrCode(signedBase64, QRCoder.QRCodeGenerator.ECCLevel.Q);
-                var qrCodeImage = new QRCoder.QRCode(qrCode).GetGraphic(20);
+                using var qrCodeImage = new QRCoder.QRCode(qrCode).GetGraphic(20);
                 return BitmapToBitmapImage(qrCodeImage);
             }
             else if (Properties.Settings.Default.EncodingType == "Base64")
@@ -593,7 +597,7 @@ namespace ServicePOS.PrintPreview
                     $"\nInvoice No. {invoice.InvoiceNumber}\nPaid Amount: {qrPayload.PaidAmount}\nVAT Amount: {qrPayload.VatAmount}");
                 var qrGenerator = new QRCoder.QRCodeGenerator();
                 var qrCode = qrGenerator.CreateQrCode(encodedBase64, QRCoder.QRCodeGenerator.ECCLevel.Q);
-                var qrCodeImage = new QRCoder.QRCode(qrCode).GetGraphic(20);
+                using var qrCodeImage = new QRCoder.QRCode(qrCode).GetGraphic(20);
                 return BitmapToBitmapImage(qrCodeImage);
             }
             // The fallback encodes the same fields as the Base64 branch, left readable as plain
@@ -603,7 +607,7 @@ namespace ServicePOS.PrintPreview
 
             var qrGeneratorPlain = new QRCoder.QRCodeGenerator();
             var qrCodePlain = qrGeneratorPlain.CreateQrCode(plainTextData, QRCoder.QRCodeGenerator.ECCLevel.Q);
-            var qrCodeImagePlain = new QRCoder.QRCode(qrCodePlain).GetGraphic(20);
+            using var qrCodeImagePlain = new QRCoder.QRCode(qrCodePlain).GetGraphic(20);
             return BitmapToBitmapImage(qrCodeImagePlain);
         }
         private BitmapImage BitmapToBitmapImage(System.Drawing.Bitmap bitmap)

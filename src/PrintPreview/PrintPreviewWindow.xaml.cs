@@ -120,9 +120,9 @@ namespace ServicePOS.PrintPreview
 
                 // Both local queues and network connections are listed. An enumeration failure
                 // only shows a message, leaving the list empty.
-                LocalPrintServer printServer = new LocalPrintServer();
+                using LocalPrintServer printServer = new LocalPrintServer();
                 // استرجاع قوائم الطابعات من الخادم الحالي
-                PrintQueueCollection printQueues = printServer.GetPrintQueues(new[]
+                using PrintQueueCollection printQueues = printServer.GetPrintQueues(new[]
                     {
                 EnumeratedPrintQueueTypes.Local,
                 EnumeratedPrintQueueTypes.Connections
@@ -132,6 +132,7 @@ namespace ServicePOS.PrintPreview
                 foreach (PrintQueue queue in printQueues)
                 {
                     cmbPrinters.Items.Add(queue.Name);
+                    queue.Dispose();
                 }
             }
             catch (Exception ex)
@@ -236,12 +237,16 @@ namespace ServicePOS.PrintPreview
 
         private void BtnPrint_Click(object sender, RoutedEventArgs e)
         {
-            // The window closes straight after the print attempt.
-            PrintInvoice();
-            this.Close();
+            // The window closes after printing; it stays open when the printer or the copy count
+            // is refused, so the message can be read.
+            if (PrintInvoice())
+                this.Close();
         }
 
-        private void PrintInvoice()
+        /// <summary>
+        /// Returns false when the printer or the copy count is refused.
+        /// </summary>
+        private bool PrintInvoice()
         {
             if (string.IsNullOrEmpty(cmbPrinters.Text))
             {
@@ -253,7 +258,7 @@ namespace ServicePOS.PrintPreview
                 {
                     this.Dispatcher.Invoke(() => blPrinterSaved.Visibility = Visibility.Hidden);
                 });
-                return;
+                return false;
             }
 
             int counter = (int)txtCopies.Value; // عدد نسخ الطباعة
@@ -263,6 +268,7 @@ namespace ServicePOS.PrintPreview
                 {
                     PrinterHelper.PrintGridDirectly(invoice.gridInvoice, cmbPrinters.Text);
                 }
+                return true;
             }
             else
             {
@@ -274,15 +280,15 @@ namespace ServicePOS.PrintPreview
                 {
                     this.Dispatcher.Invoke(() => blPrinterSaved.Visibility = Visibility.Hidden);
                 });
+                return false;
             }
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.F12)
+            // F12 mirrors the Print button, including closing the window.
+            if (e.Key == Key.F12 && PrintInvoice())
             {
-                // F12 mirrors the Print button, including closing the window.
-                PrintInvoice();
                 this.Close();
             }
         }

@@ -52,7 +52,7 @@ namespace ServicePOS.QRCodes
             string dataJson = System.Text.Json.JsonSerializer.Serialize(payload);
 
             // Manually compute HMACSHA256
-            var hmac = new System.Security.Cryptography.HMACSHA256(SecretKey);
+            using var hmac = new System.Security.Cryptography.HMACSHA256(SecretKey);
             byte[] dataBytes = System.Text.Encoding.UTF8.GetBytes(dataJson);
             byte[] hashBytes = hmac.ComputeHash(dataBytes);
             string sig = Convert.ToBase64String(hashBytes);
@@ -103,7 +103,7 @@ namespace ServicePOS.QRCodes
             // bytes changes the hash.
             string dataJson = dataElement.GetRawText();
 
-            var hmac = new System.Security.Cryptography.HMACSHA256(SecretKey);
+            using var hmac = new System.Security.Cryptography.HMACSHA256(SecretKey);
             byte[] dataBytes = System.Text.Encoding.UTF8.GetBytes(dataJson);
             byte[] computedHash = hmac.ComputeHash(dataBytes);
 

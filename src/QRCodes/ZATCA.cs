@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -33,12 +34,12 @@ namespace ServicePOS.QRCodes
             tlvBytes.AddRange(TLV(1, sellerName));   // Seller name
             tlvBytes.AddRange(TLV(2, vatNumber));    // VAT number
             // "Z" here is a literal character, not an offset conversion; the caller must pass a
-            // date that is already UTC.
-            tlvBytes.AddRange(TLV(3, invoiceDate.ToString("yyyy-MM-ddTHH:mm:ssZ"))); // ISO 8601
+            // date that is already UTC. The invariant culture keeps the Gregorian calendar and ":".
+            tlvBytes.AddRange(TLV(3, invoiceDate.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture))); // ISO 8601
             // The fixed "0.00" format gives two decimals, for example 115 becomes "115.00". The
-            // decimal separator comes from the current culture.
-            tlvBytes.AddRange(TLV(4, invoiceTotal.ToString("0.00"))); // Invoice total
-            tlvBytes.AddRange(TLV(5, vatAmount.ToString("0.00")));    // VAT amount
+            // decimal separator is always a dot.
+            tlvBytes.AddRange(TLV(4, invoiceTotal.ToString("0.00", CultureInfo.InvariantCulture))); // Invoice total
+            tlvBytes.AddRange(TLV(5, vatAmount.ToString("0.00", CultureInfo.InvariantCulture)));    // VAT amount
 
             return Convert.ToBase64String(tlvBytes.ToArray());
         }

@@ -20,7 +20,8 @@ namespace ServicePOS.Tests
         [Fact]
         public void QrCode_TlvBytesAndSignedPayload()
         {
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            // A Hijri calendar and an Arabic decimal separator must not reach the QR.
+            CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
             byte[] tlv = Convert.FromBase64String(ZATCA.GenerateZatcaQr("Shop", "123", new DateTime(2026, 1, 2, 3, 4, 5), 115m, 15m));
             byte[] expected = new byte[] { 1, 4 }.Concat(Encoding.UTF8.GetBytes("Shop"))
                 .Concat(new byte[] { 2, 3 }).Concat(Encoding.UTF8.GetBytes("123"))
