@@ -585,6 +585,9 @@ namespace ServicePOS
                 }
             }
 
+            // Customers are imported before invoices, so one read finds every named customer.
+            var customers = CustomerService.GetAllCustomers();
+
             // Import invoices
             for (int i = 1; i < invoiceLines.Length; i++)
             {
@@ -640,7 +643,7 @@ namespace ServicePOS
                         invoiceNumber,
                         issueDate,
                         // A named customer is found by name, since it has a new id once imported.
-                        values.Length > 10 && values[10] != "" ? CustomerService.GetAllCustomers().First(c => c.Name == values[10]).Id
+                        values.Length > 10 && values[10] != "" ? customers.First(c => c.Name == values[10]).Id
                             : string.IsNullOrEmpty(values[1]) ? (int?)null : int.Parse(values[1]),
                         decimal.Parse(values[3], CultureInfo.InvariantCulture),
                         decimal.Parse(values[4], CultureInfo.InvariantCulture),
