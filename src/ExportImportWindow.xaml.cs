@@ -330,7 +330,7 @@ namespace ServicePOS
             // A null check state counts as checked, so duplicates are skipped unless the box is
             // clearly unchecked.
             bool skipDuplicates = chkSkipDuplicates.IsChecked != false;
-            List<string> importedFiles = new List<string>();
+            List<string> summaryLines = new List<string>();
             int totalImported = 0;
             int totalSkipped = 0;
 
@@ -341,7 +341,7 @@ namespace ServicePOS
                 {
                     // A missing file is not an error; it adds a zero count to the summary.
                     var result = ImportCustomers(FindCsv(folderPath, "Customers"), skipDuplicates);
-                    importedFiles.Add($"Customers: {result.Item1} imported, {result.Item2} skipped");
+                    summaryLines.Add($"Customers: {result.Item1} imported, {result.Item2} skipped");
                     totalImported += result.Item1;
                     totalSkipped += result.Item2;
                 }
@@ -350,7 +350,7 @@ namespace ServicePOS
                 if (chkServices.IsChecked == true)
                 {
                     var result = ImportServices(FindCsv(folderPath, "Services"), skipDuplicates);
-                    importedFiles.Add($"Services: {result.Item1} imported, {result.Item2} skipped");
+                    summaryLines.Add($"Services: {result.Item1} imported, {result.Item2} skipped");
                     totalImported += result.Item1;
                     totalSkipped += result.Item2;
                 }
@@ -361,7 +361,7 @@ namespace ServicePOS
                     // Expenses have no duplicate check, so importing the same file twice adds
                     // every row again.
                     var result = ImportExpenses(FindCsv(folderPath, "Expenses"));
-                    importedFiles.Add($"Expenses: {result.Item1} imported, {result.Item2} skipped");
+                    summaryLines.Add($"Expenses: {result.Item1} imported, {result.Item2} skipped");
                     totalImported += result.Item1;
                     totalSkipped += result.Item2;
                 }
@@ -370,12 +370,12 @@ namespace ServicePOS
                 if (chkInvoices.IsChecked == true)
                 {
                     var result = ImportInvoices(folderPath, skipDuplicates);
-                    importedFiles.Add($"Invoices: {result.Item1} imported, {result.Item2} skipped");
+                    summaryLines.Add($"Invoices: {result.Item1} imported, {result.Item2} skipped");
                     totalImported += result.Item1;
                     totalSkipped += result.Item2;
                 }
 
-                string summary = string.Join("\n", importedFiles);
+                string summary = string.Join("\n", summaryLines);
                 HandyMessageBox.Show($"Import completed!\n\n{summary}\n\nTotal: {totalImported} imported, {totalSkipped} skipped",
                                "Success",
                                MessageBoxButton.OK,

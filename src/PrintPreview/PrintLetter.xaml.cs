@@ -92,7 +92,7 @@ namespace ServicePOS.PrintPreview
         /// </summary>
         private void SetReceiptLanguage()
         {
-            // The same Language setting is parsed again in Page_Loaded and LoadComapnyDetails. An
+            // The same Language setting is parsed again in Page_Loaded and LoadCompanyDetails. An
             // invalid culture name throws here, inside the constructor, before the window exists.
             CultureInfo culture = new CultureInfo(Properties.Settings.Default.Language);
             Thread.CurrentThread.CurrentUICulture = culture;
@@ -194,10 +194,10 @@ namespace ServicePOS.PrintPreview
                 this.blPrinterSaved.Visibility = Visibility.Visible;
                 Task.Delay(2000).ContinueWith(_ =>
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         this.blPrinterSaved.Visibility = Visibility.Hidden;
-                    }));
+                    });
                 });
                 return;
             }
@@ -214,10 +214,10 @@ namespace ServicePOS.PrintPreview
             // Dispatcher.
             Task.Delay(2000).ContinueWith(_ =>
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     this.blPrinterSaved.Visibility = Visibility.Hidden;
-                }));
+                });
             });
             // Apply Top/Bottom margins to the UI
             double topMargin = txtTopMargin.Value;
@@ -306,10 +306,10 @@ namespace ServicePOS.PrintPreview
                 this.blPrinterSaved.Visibility = Visibility.Visible;
                 Task.Delay(2000).ContinueWith(_ =>
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         this.blPrinterSaved.Visibility = Visibility.Hidden;
-                    }));
+                    });
                 });
                 return false;
             }
@@ -337,10 +337,10 @@ namespace ServicePOS.PrintPreview
                 this.blPrinterSaved.Visibility = Visibility.Visible;
                 Task.Delay(2000).ContinueWith(_ =>
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         this.blPrinterSaved.Visibility = Visibility.Hidden;
-                    }));
+                    });
                 });
                 return false;
             }
@@ -380,13 +380,13 @@ namespace ServicePOS.PrintPreview
             var currency = DatabaseManager.GetSetting("Currency");
             // The order matters: company is loaded first because GenerateQRCode and AddTotals read
             // company and the header text that is set here.
-            LoadComapnyDetails();
+            LoadCompanyDetails();
             LoadCustomerDetails();
             GenerateQRCode();
             AddTotals();
             ApplyTopBottomMargin();
         }
-        private void LoadComapnyDetails()
+        private void LoadCompanyDetails()
         {
             // Header
             company = CompanyService.GetCompany();
@@ -527,18 +527,16 @@ namespace ServicePOS.PrintPreview
                 i++;
             }
         }
-        private TableCell CreateCell(string text, string t)
+        private TableCell CreateCell(string text, string alignment)
         {
-            var cell = new TableCell(new Paragraph(new Run(text)))
+            return new TableCell(new Paragraph(new Run(text)))
             {
                 // Only "T" aligns left. Every other code centres the cell.
                 Padding = new Thickness(5),
-                TextAlignment = t == "T" ? TextAlignment.Left : TextAlignment.Center,
+                TextAlignment = alignment == "T" ? TextAlignment.Left : TextAlignment.Center,
                 FontFamily = new FontFamily("Arial"),
                 FontSize = 12
             };
-
-            return cell;
         }
         private void GenerateQRCode()
         {

@@ -17,7 +17,7 @@ namespace ServicePOS.PrintPreview
     public partial class PrintPreviewWindow : Window
     {
         int _invoiceId;
-        private InvoiceGridControl invoice;
+        private InvoiceGridControl invoiceControl;
         System.Globalization.CultureInfo _originalUICulture;
         public PrintPreviewWindow(int invoiceId)
         {
@@ -27,7 +27,7 @@ namespace ServicePOS.PrintPreview
             // change made while previewing does not persist.
             _originalUICulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
             _invoiceId = invoiceId;
-            this.PreviewMouseWheel += MainWindow_PreviewMouseWheel;
+            this.PreviewMouseWheel += Window_PreviewMouseWheel;
 
         }
 
@@ -44,8 +44,8 @@ namespace ServicePOS.PrintPreview
 
                 // The invoice control is built after the printers are added, so the preview exists
                 // before any print button can be used.
-                invoice = new InvoiceGridControl(_invoiceId);
-                MainGrid.Children.Add(invoice);
+                invoiceControl = new InvoiceGridControl(_invoiceId);
+                MainGrid.Children.Add(invoiceControl);
                 blPrinterSaved.Visibility = Visibility.Hidden;
                 // تحقق من أن الطابعة المختارة في الـ ComboBox
                 CheckPrinterExist();
@@ -68,11 +68,11 @@ namespace ServicePOS.PrintPreview
             // FromHandle needs the window handle, which exists once the window is loaded. The
             // window is sized to 60% of that screen's working area and centred. For example,
             // 1920×1040 gives 1152×624 at offset 384,208.
-            var screenWithMouse = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).Handle);
-            this.Width = screenWithMouse.WorkingArea.Width * 0.6;
-            this.Height = screenWithMouse.WorkingArea.Height * 0.6;
-            this.Left = screenWithMouse.WorkingArea.Left + (screenWithMouse.WorkingArea.Width - this.Width) / 2;
-            this.Top = screenWithMouse.WorkingArea.Top + (screenWithMouse.WorkingArea.Height - this.Height) / 2;
+            var windowScreen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).Handle);
+            this.Width = windowScreen.WorkingArea.Width * 0.6;
+            this.Height = windowScreen.WorkingArea.Height * 0.6;
+            this.Left = windowScreen.WorkingArea.Left + (windowScreen.WorkingArea.Width - this.Width) / 2;
+            this.Top = windowScreen.WorkingArea.Top + (windowScreen.WorkingArea.Height - this.Height) / 2;
         }
 
         private void CheckPrinterExist()
@@ -87,7 +87,7 @@ namespace ServicePOS.PrintPreview
             }
         }
 
-        private void MainWindow_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        private void Window_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
             double zoom = this.ZoomTransform.ScaleX;
             if (e.Delta > 0)
@@ -189,7 +189,7 @@ namespace ServicePOS.PrintPreview
                 for (int i = 0; i < counter; i++)
                 {
                     // Each copy is sent as a separate print of the same grid.
-                    PrinterHelper.PrintGridDirectly(invoice.gridInvoice, cmbPrinters.Text);
+                    PrinterHelper.PrintGridDirectly(invoiceControl.gridInvoice, cmbPrinters.Text);
                 }
             }
             else
@@ -266,7 +266,7 @@ namespace ServicePOS.PrintPreview
             {
                 for (int i = 0; i < counter; i++)
                 {
-                    PrinterHelper.PrintGridDirectly(invoice.gridInvoice, cmbPrinters.Text);
+                    PrinterHelper.PrintGridDirectly(invoiceControl.gridInvoice, cmbPrinters.Text);
                 }
                 return true;
             }
