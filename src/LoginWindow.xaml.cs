@@ -28,11 +28,11 @@ namespace ServicePOS
 
             txtVersion.Text = "Version " + version.ToString();
 
-            // ✅ Cleanup any leftover back entries
+            // Cleanup any leftover back entries
             while (NavigationService?.CanGoBack == true)
                 NavigationService?.RemoveBackEntry();
 
-            // ✅ Show credentials message once
+            // Show credentials message once
             if (showCredentialMessage)
             {
                 showCredentialMessage = false;

@@ -26,7 +26,7 @@ namespace ServicePOS.Pages
     {
         private int _invoiceId;
         private Invoice _invoice;
-        private string _company;
+        private string _companyName;
         private string _vatNumber;
         private decimal _vatAmount;
         public InvoiceGridControl(int invoiceId)
@@ -72,7 +72,7 @@ namespace ServicePOS.Pages
                 var company = CompanyService.GetCompany();
                 if (company != null)
                 {
-                    _company = company.Name;
+                    _companyName = company.Name;
                     _vatNumber = company.VATNumber;
 
                     txtCompanyName.Text = company.Name;
@@ -228,7 +228,7 @@ namespace ServicePOS.Pages
         {
             var payload = new InvoiceQrPayload
             {
-                CompanyName = _company,
+                CompanyName = _companyName,
                 VatNumber = _vatNumber,
                 InvoiceNumber = _invoice.InvoiceNumber,
                 PaidAmount = _invoice.Total,
@@ -237,7 +237,7 @@ namespace ServicePOS.Pages
 
             if (Properties.Settings.Default.EncodingType == "TlvBase64")
             {
-                var output = ZATCA.GenerateZatcaQr(_company, _vatNumber, _invoice.IssueDate.ToUniversalTime(), payload.PaidAmount, payload.VatAmount);
+                var output = ZATCA.GenerateZatcaQr(_companyName, _vatNumber, _invoice.IssueDate.ToUniversalTime(), payload.PaidAmount, payload.VatAmount);
                 using Bitmap bitmap = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(output, QRCodeGenerator.ECCLevel.Q))
                                     .GetGraphic(20);
                 return BitmapToBitmapImage(bitmap);
@@ -252,7 +252,7 @@ namespace ServicePOS.Pages
             }
             else if (Properties.Settings.Default.EncodingType == "Base64")
             {
-                var resultBase64 = BaseEncoding.Base64Encode($"Seller: {_company}\nVat No. {_vatNumber}\nInvoice No. {_invoice.InvoiceNumber}\nPaid Amount: {payload.PaidAmount}\nVAT Amount: {payload.VatAmount}");
+                var resultBase64 = BaseEncoding.Base64Encode($"Seller: {_companyName}\nVat No. {_vatNumber}\nInvoice No. {_invoice.InvoiceNumber}\nPaid Amount: {payload.PaidAmount}\nVAT Amount: {payload.VatAmount}");
                 using Bitmap bitmap = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(resultBase64, QRCodeGenerator.ECCLevel.Q))
                     .GetGraphic(20);
 
@@ -260,7 +260,7 @@ namespace ServicePOS.Pages
             }
             else
             {
-                var QR_Content = $"Seller: {_company}\nVat No. {_vatNumber}\nInvoice No. {_invoice.InvoiceNumber}\nPaid Amount: {payload.PaidAmount}\nVAT Amount: {payload.VatAmount}";
+                var QR_Content = $"Seller: {_companyName}\nVat No. {_vatNumber}\nInvoice No. {_invoice.InvoiceNumber}\nPaid Amount: {payload.PaidAmount}\nVAT Amount: {payload.VatAmount}";
 
                 using Bitmap bitmap = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(QR_Content, QRCodeGenerator.ECCLevel.Q))
                                         .GetGraphic(20);

@@ -19,7 +19,7 @@ namespace ServicePOS.Pages
         private int _invoiceId = 0;
         private string _invoiceStatus;
         private string _invoiceNumber;
-        private double _InvoiceTotal = 0;
+        private double _invoiceTotal = 0;
 
         private DataTable _fullTable;
 
@@ -103,16 +103,15 @@ namespace ServicePOS.Pages
                 _invoiceStatus = row.Row["Status"].ToString();
                 _invoiceNumber = row.Row["InvoiceNumber"].ToString();
 
-                _InvoiceTotal = Convert.ToDouble(row.Row["Total"]);
+                _invoiceTotal = Convert.ToDouble(row.Row["Total"]);
 
                 // Load invoice items
-                DataTable dt = new DataTable();
-                dt = DoSql.ExecuteReader($"SELECT * FROM InvoiceItems WHERE InvoiceId = {_invoiceId}");
+                DataTable dt = DoSql.ExecuteReader($"SELECT * FROM InvoiceItems WHERE InvoiceId = {_invoiceId}");
 
-                // 1️⃣ Reset ItemsSource
+                // Reset ItemsSource
                 dgInvoiceItems.ItemsSource = null;
 
-                // 2️⃣ Assign new DataView (use DefaultView)
+                // Assign new DataView (use DefaultView)
                 dgInvoiceItems.ItemsSource = dt.DefaultView;
 
                 bool isValid = _invoiceStatus == "Valid";
@@ -203,14 +202,14 @@ namespace ServicePOS.Pages
             }
 
             var result = HandyMessageBox.Show($"Are you sure you want to refund invoice {_invoiceNumber}?\n\n" +
-                $"Amount to refund: {_InvoiceTotal:N2}\n\n" +
+                $"Amount to refund: {_invoiceTotal:N2}\n\n" +
                 "This action cannot be undone.", "Confirm Refund", MessageBoxButton.YesNo, MessageBoxImage.Warning);
 
             if (result == MessageBoxResult.Yes)
             {
                 if (InvoiceService.UpdateInvoiceStatus(_invoiceId, "Refunded"))
                 {
-                    HandyMessageBox.Show($"Invoice refunded successfully.\n\nRefund Amount: {_InvoiceTotal:N2}", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
+                    HandyMessageBox.Show($"Invoice refunded successfully.\n\nRefund Amount: {_invoiceTotal:N2}", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
                     LoadInvoices();
                 }
                 else
@@ -226,7 +225,7 @@ namespace ServicePOS.Pages
 
             Pagination.MaxPageCount = (int)Math.Ceiling(totalItems / (double)_pageSize);
 
-            Pagination.PageIndex = 1; // ✅ default page = 1
+            Pagination.PageIndex = 1; // default page = 1
         }
 
         private void Pagination_PageUpdated(object sender, HandyControl.Data.FunctionEventArgs<int> e)

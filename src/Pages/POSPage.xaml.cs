@@ -190,20 +190,20 @@ namespace ServicePOS.Pages
                 var subtotal = 0m;
                 var discount = 0m;
 
-                foreach (var item2 in _items)
+                foreach (var item in _items)
                 {
-                    subtotal += item2.UnitPrice * item2.Quantity; // الإجمالي قبل الخصم
+                    subtotal += item.UnitPrice * item.Quantity; // الإجمالي قبل الخصم
                     // Each line's discount is summed unrounded. Rounding only happens in the N2
                     // display text below.
-                    discount += item2.UnitPrice * item2.Quantity * item2.DiscountPercent / 100; // الخصم
+                    discount += item.UnitPrice * item.Quantity * item.DiscountPercent / 100; // الخصم
                 }
                 var taxRate = decimal.Parse(DatabaseManager.GetSetting("TaxRate") ?? "0");
-                var _itemAfterDiscount = subtotal - discount; // الإجمالي بعد الخصم
-                var tax = _itemAfterDiscount * (taxRate / 100); // الضريبة بعد الخصم
-                var total = _itemAfterDiscount + tax;    // الإجمالي النهائي
+                var totalAfterDiscount = subtotal - discount; // الإجمالي بعد الخصم
+                var tax = totalAfterDiscount * (taxRate / 100); // الضريبة بعد الخصم
+                var total = totalAfterDiscount + tax;    // الإجمالي النهائي
 
                 txtSubtotal.Text = subtotal.ToString("N2");
-                txtTotalAfterDiscount.Text = _itemAfterDiscount.ToString("N2"); // الإجمالي بعد الخصم
+                txtTotalAfterDiscount.Text = totalAfterDiscount.ToString("N2"); // الإجمالي بعد الخصم
                 txtDiscount.Text = discount.ToString("N2");
                 txtTax.Text = tax.ToString("N2");
                 txtTotal.Text = total.ToString("N2");

@@ -227,9 +227,9 @@ namespace ServicePOS.Pages
             DisplayReport();
         }
 
-        private decimal AddTotalExpenses(DateTime fromDate, DateTime toDate)
+        private decimal GetTotalExpenses(DateTime fromDate, DateTime toDate)
         {
-            // Add expense data to report
+            // Sum of the expenses in the date range
             using (IDbConnection conn = DatabaseManager.GetConnection())
             {
                 conn.Open();
@@ -272,7 +272,7 @@ namespace ServicePOS.Pages
                     Binding = new System.Windows.Data.Binding(column.ColumnName)
                 };
 
-                // ✅ Check if this is a numeric column (quantity, price, discounts, taxes, revenue)
+                // Check if this is a numeric column (quantity, price, discounts, taxes, revenue)
                 if (column.ColumnName == "Quantity" || column.ColumnName == "TotalPrice" || 
                     column.ColumnName == "TotalDiscounts" || column.ColumnName == "TotalTaxes" || 
                     column.ColumnName == "Revenue")
@@ -299,7 +299,7 @@ namespace ServicePOS.Pages
                     dgColumn.ElementStyle = style;
                 }
 
-                // ✅ Set column widths - Closer for ServiceName and Description
+                // Set column widths
                 if (column.ColumnName == "ServiceName")
                 {
                     // Star widths share the space left after the fixed 150-pixel columns, with
@@ -326,7 +326,7 @@ namespace ServicePOS.Pages
             DateTime toDate = dpToDate.SelectedDate.Value;
             // Expenses use the same date range as the report, but they are not split by the
             // grouping. Only the overall total is shown.
-            decimal TotalExpense=AddTotalExpenses(fromDate, toDate);
+            decimal totalExpenses = GetTotalExpenses(fromDate, toDate);
             decimal totalRevenue = 0;
 
             // Revenue is only summed when that value was selected. Otherwise total revenue stays 0
@@ -337,10 +337,10 @@ namespace ServicePOS.Pages
                     .Sum(r => Convert.ToDecimal(r["Revenue"]));
             }
 
-            decimal netProfit = totalRevenue - TotalExpense;
+            decimal netProfit = totalRevenue - totalExpenses;
 
             txtSummaryRevenue.Text = totalRevenue.ToString("N2");
-            txtSummaryExpenses.Text = TotalExpense.ToString("N2");
+            txtSummaryExpenses.Text = totalExpenses.ToString("N2");
             txtSummaryProfit.Text = netProfit.ToString("N2");
             txtSummaryProfit.Foreground = netProfit >= 0 
                 ? new SolidColorBrush(System.Windows.Media.Colors.Green) 
@@ -406,12 +406,10 @@ namespace ServicePOS.Pages
 
         private void ExportToCsv(string filePath)
         {
-            // ✅ SLICKED: Simplified export without row formatting
-
             // Build CSV content
             StringBuilder csv = new StringBuilder();
 
-            // Simple header row with just column names (no extra formatting)
+            // Header row with the column names
             List<string> headers = new List<string>();
             foreach (DataColumn col in _reportData.Columns)
             {
@@ -421,7 +419,7 @@ namespace ServicePOS.Pages
             }
             csv.AppendLine(string.Join(",", headers));
 
-            // Data rows (no highlighting or special formatting)
+            // Data rows
             foreach (DataRow row in _reportData.Rows)
             {
                 List<string> values = new List<string>();
@@ -437,7 +435,7 @@ namespace ServicePOS.Pages
                 csv.AppendLine(string.Join(",", values));
             }
 
-            // Add summary section (just the data, no special formatting)
+            // Add summary section
             csv.AppendLine();
             csv.AppendLine("Summary");
             // The summary texts use N2 with group separators. Removing the commas stops 1,234.50

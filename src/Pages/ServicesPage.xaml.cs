@@ -31,7 +31,7 @@ namespace ServicePOS.Pages
             // Setting this to false raises Unchecked only if the box was checked, which reloads
             // the active list through CheckBox_Unchecked before the load below runs. After any
             // save or delete the view goes back to active services only.
-            chkShowActiveServices.IsChecked = false;
+            chkShowAllServices.IsChecked = false;
             LoadServices("SELECT * FROM Services WHERE IsActive = 1 ORDER BY Name;");
         }
 
@@ -250,8 +250,7 @@ namespace ServicePOS.Pages
                 {
                     // This compares the trimmed name with the database's own equality rules.
                     // Inactive services count too, so a deactivated name cannot be added again.
-                    string query2 = "SELECT count(Name) FROM Services WHERE Name = @Name;";
-                    int count = CountServicesByName(query2, txtServiceName.Text.Trim());
+                    int count = CountServicesByName("SELECT count(Name) FROM Services WHERE Name = @Name;", txtServiceName.Text.Trim());
                     if (count > 0)
                     {
                         HandyMessageBox.Show("This service already exists.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);

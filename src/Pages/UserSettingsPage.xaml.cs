@@ -84,8 +84,8 @@ namespace ServicePOS.Pages
 
                 chkShowPrintDialog.IsChecked = Settings.Default.ShowPrintDialog;
                 // Any PrintType other than "Letter" or "A4" leaves the box unchecked, which means thermal.
-                chkPrintType.IsChecked = Settings.Default.PrintType == "Letter" || Settings.Default.PrintType == "A4" ? true : false;
-                chkPrintLogo.IsChecked = Settings.Default.PrintLogo ? true : false;
+                chkPrintType.IsChecked = Settings.Default.PrintType == "Letter" || Settings.Default.PrintType == "A4";
+                chkPrintLogo.IsChecked = Settings.Default.PrintLogo;
                 txtTopMargin.Text = Settings.Default.TopMargin.ToString();
                 txtBottomMargin.Text = Settings.Default.BottomMargin.ToString();
 
@@ -328,7 +328,7 @@ namespace ServicePOS.Pages
             // Text of the combo is the selected printer name, or empty when nothing is selected.
             // It is saved even in letter mode, where the combo is disabled.
             Settings.Default.PrinterName = cmbPrinters.Text; 
-            Settings.Default.PrintLogo = chkPrintLogo.IsChecked == true ? true : false;
+            Settings.Default.PrintLogo = chkPrintLogo.IsChecked == true;
             
             Settings.Default.TopMargin = GetDoubleOrDefault(txtTopMargin.Text);
             Settings.Default.BottomMargin = GetDoubleOrDefault(txtBottomMargin.Text);
@@ -445,12 +445,12 @@ namespace ServicePOS.Pages
             Settings.Default.PrintType = "Thermal";
         }
 
-        private void chkShowLogo_Checked(object sender, RoutedEventArgs e)
+        private void chkPrintLogo_Checked(object sender, RoutedEventArgs e)
         {
             Settings.Default.PrintLogo = true;
         }
 
-        private void chkShowLogo_Unchecked(object sender, RoutedEventArgs e)
+        private void chkPrintLogo_Unchecked(object sender, RoutedEventArgs e)
         {
             Settings.Default.PrintLogo = false;
         }
