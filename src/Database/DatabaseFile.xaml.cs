@@ -29,7 +29,7 @@ namespace ServicePOS.Database
         /// <summary>
         /// With no window chrome, dragging the top strip is the only way to move the dialog.
         /// </summary>
-        private void StackPanel_MouseDown(object sender, MouseButtonEventArgs e)
+        private void DockPanel_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // DragMove works only while the left button is down.
             if (e.ChangedButton == MouseButton.Left) DragMove();

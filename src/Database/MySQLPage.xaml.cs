@@ -34,15 +34,15 @@ namespace ServicePOS.Database
                 if (string.IsNullOrEmpty(Properties.Settings.Default.MySQLString)) return;
                 // The stored string is read by position: Server, Port, Database, Uid, in that
                 // order. Any other layout lands the wrong text in each box.
-                string[] array = Properties.Settings.Default.MySQLString.Split(';');
+                string[] parts = Properties.Settings.Default.MySQLString.Split(';');
                 // Split always yields at least one element, so this never returns. A string with
                 // fewer than four parts throws on the indexes below and ends up in the catch.
-                if (array.Length < 1) return;
-                txtServer.Text = array[0].Replace("Server=", "");
-                txtPort.Text = array[1].Replace("Port=", "");
-                txtDB.Items.Add(array[2].Replace("Database=", ""));
-                if (txtDB.Items.Count > 0) txtDB.SelectedIndex = 0;
-                txtUid.Text = array[3].Replace("Uid=", "");
+                if (parts.Length < 1) return;
+                txtServer.Text = parts[0].Replace("Server=", "");
+                txtPort.Text = parts[1].Replace("Port=", "");
+                cmbDB.Items.Add(parts[2].Replace("Database=", ""));
+                if (cmbDB.Items.Count > 0) cmbDB.SelectedIndex = 0;
+                txtUid.Text = parts[3].Replace("Uid=", "");
                 // The password is never shown again, so it has to be retyped before Save, Get or
                 // Create.
                 txtPassword.Password = "";
@@ -65,7 +65,7 @@ namespace ServicePOS.Database
                 var result = MsgBox.Show("Save changes?", "Database Tool", "Question", MessageBoxButton.YesNo);
                 if (result == MessageBoxResult.Yes)
                 {
-                    btnOK_Click(sender, e);
+                    btnSave_Click(sender, e);
                     return;
                 }                
                 var win = Window.GetWindow(this);  // cierra la ventana actual.
@@ -97,11 +97,11 @@ namespace ServicePOS.Database
             }
         }
 
-        private void btnOK_Click(object sender, RoutedEventArgs e)
+        private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             // The database field is required here but not by Create, which picks its own name.
             if (string.IsNullOrEmpty(txtServer.Text) ||
-                    string.IsNullOrEmpty(txtDB.Text) ||
+                    string.IsNullOrEmpty(cmbDB.Text) ||
                     string.IsNullOrEmpty(txtPort.Text) ||
                     string.IsNullOrEmpty(txtUid.Text) ||
                     string.IsNullOrEmpty(txtPassword.Password))
@@ -135,7 +135,7 @@ namespace ServicePOS.Database
             {               
                 Mouse.OverrideCursor = Cursors.Wait;
                 // Crea una nueva cadena de conexión.
-                string db_string = "Server=" + txtServer.Text + ";Port=" + txtPort.Text +
+                string serverConnectionString = "Server=" + txtServer.Text + ";Port=" + txtPort.Text +
                     ";Uid=" + txtUid.Text + ";Pwd=" + txtPassword.Password + ";";
                 // Crear una nueva base de datos con un nombre único.
                 DateTime currentTime = DateTime.Now;
@@ -143,7 +143,7 @@ namespace ServicePOS.Database
                 // "POSServices_0302241405". A second Create within the same minute reuses it, and
                 // IF NOT EXISTS then makes that a no-op.
                 var name = string.Format("POSServices_{0:ddMMyyHHmm}", currentTime);
-                using (var conn = new MySqlConnection(db_string))
+                using (var conn = new MySqlConnection(serverConnectionString))
                 {
                     // This first connection has no Database key, because the schema does not exist
                     // yet.
@@ -154,7 +154,7 @@ namespace ServicePOS.Database
                     }
                 }
                 // Crea una nueva base de datos.
-                string str = "Server=" + txtServer.Text +
+                string connectionString = "Server=" + txtServer.Text +
                     ";Port=" + txtPort.Text + ";Database=" + name +
                     ";Uid=" + txtUid.Text + ";Pwd=" + txtPassword.Password + ";";
 
@@ -162,20 +162,20 @@ namespace ServicePOS.Database
                 Properties.Settings.Default.DatabaseType = "MySQL";
                 // The settings are saved before InitializeDatabase runs, since that call reads the
                 // stored type and string to find the new schema.
-                Properties.Settings.Default.MySQLString = str;
+                Properties.Settings.Default.MySQLString = connectionString;
                 Properties.Settings.Default.Save();
                 
                 // Crea las tablas y valores por defecto.
                 DatabaseManager.InitializeDatabase();
                
                 // Muestra el nombre de la nueva base de datos.
-                txtDB.Text = name;
+                cmbDB.Text = name;
 
                 // Obtiene la lista con las bases de datos disponibles.
                 btnGet_Click(sender, e);
 
                 // Selecciona la nueva base de datos.
-                txtDB.SelectedItem = name;
+                cmbDB.SelectedItem = name;
 
                 // The new connection is already in settings, yet the page is still flagged as
                 // changed, so Cancel offers to save.
@@ -204,13 +204,13 @@ namespace ServicePOS.Database
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
-                var dbname = txtDB.Text;
+                var dbname = cmbDB.Text;
                 // Crea una nueva conexión.
-                var str = "Server=" + txtServer.Text + ";Port=" + txtPort.Text +
+                var connectionString = "Server=" + txtServer.Text + ";Port=" + txtPort.Text +
                     ";Database=" + dbname + ";Uid=" + txtUid.Text +
                     ";Pwd=" + txtPassword.Password + "; SslMode=Preferred;";
                 // Abre la nueva conexión.
-                using var conn = new MySqlConnection(str);
+                using var conn = new MySqlConnection(connectionString);
                 // The using declaration closes the connection on every path, the catch included.
                 conn.Open();
 
@@ -228,7 +228,7 @@ namespace ServicePOS.Database
                         if (conn.State == ConnectionState.Open)
                         {
                             Properties.Settings.Default.DatabaseType = "MySQL";
-                            Properties.Settings.Default.MySQLString = str;
+                            Properties.Settings.Default.MySQLString = connectionString;
                             Properties.Settings.Default.Save();
                             changes = false;
                             btnCancel.Content = "Close";
@@ -287,14 +287,14 @@ namespace ServicePOS.Database
                 Mouse.OverrideCursor = Cursors.Wait;
 
                 // Consulta SQL para obtener las bases de datos
-                var str = "select SCHEMA_NAME from information_schema.SCHEMATA;";
+                var query = "select SCHEMA_NAME from information_schema.SCHEMATA;";
 
                 // Crea una nueva conexión.
                 using var conn = new MySqlConnection("Server=" + txtServer.Text +
                         ";Port=" + txtPort.Text + ";Uid=" + txtUid.Text +
                         ";Pwd=" + txtPassword.Password + ";");
                 // Crea un nuevo comando.
-                using var cmd = new MySqlCommand(str, conn);
+                using var cmd = new MySqlCommand(query, conn);
                 // Abre la nueva conexión.
                 if (conn.State != ConnectionState.Open)
                 {
@@ -307,26 +307,26 @@ namespace ServicePOS.Database
                 adapter.Fill(dbtable);
 
                 // Elimina los resultados anteriores.    
-                txtDB.Items.Clear();
+                cmbDB.Items.Clear();
 
                 // Filtra los resultados que coincidan con el prefijo esperado
                 for (int i = 0; i < dbtable.Rows.Count; i++)
                 {
-                    var val = dbtable.Rows[i]["SCHEMA_NAME"].ToString();
+                    var schemaName = dbtable.Rows[i]["SCHEMA_NAME"].ToString();
                     // Contains is redundant next to the prefix test. Substring(0, 11) throws on
                     // names shorter than 11 characters, and that lands in the catch with a
                     // credentials message.
-                    if ((val.ToString().ToLower().Contains("posservices"))
-                            && (val.Substring(0, 11).ToLower() == "posservices"))
+                    if ((schemaName.ToLower().Contains("posservices"))
+                            && (schemaName.Substring(0, 11).ToLower() == "posservices"))
                     {
                         // Muestra los nombres en la ventana.
-                        txtDB.Items.Add(dbtable.Rows[i]["SCHEMA_NAME"].ToString());
+                        cmbDB.Items.Add(schemaName);
                     }
                 }
                 Mouse.OverrideCursor = null;
-                if (txtDB.Items.Count > 0)
+                if (cmbDB.Items.Count > 0)
                 {
-                    txtDB.SelectedIndex = 0;
+                    cmbDB.SelectedIndex = 0;
 
                 }
                 else
@@ -354,7 +354,7 @@ namespace ServicePOS.Database
         private void btnDrop_Click(object sender, RoutedEventArgs e)
         {
             // Muestra el mensaje.
-            var result = MsgBox.Show("Drop database '" + txtDB.Text + "' from server?",
+            var result = MsgBox.Show("Drop database '" + cmbDB.Text + "' from server?",
                 "Database", MsgIcon.question, MessageBoxButton.YesNo);
             if (result == MessageBoxResult.No)
             {
@@ -365,14 +365,14 @@ namespace ServicePOS.Database
                 Mouse.OverrideCursor = Cursors.Wait;
 
                 // Elimina la base de datos.
-                var str = "DROP DATABASE `" + txtDB.Text.Replace("`", "``") + "`;";
+                var dropSql = "DROP DATABASE `" + cmbDB.Text.Replace("`", "``") + "`;";
 
                 // Crea una nueva conexión.
                 using var conn = new MySqlConnection("Server=" + txtServer.Text + 
                     ";Port=" + txtPort.Text + ";Uid=" + txtUid.Text + 
                     ";Pwd=" + txtPassword.Password + ";");
                 // Crea un nuevo comando.
-                using var cmd = new MySqlCommand(str, conn);
+                using var cmd = new MySqlCommand(dropSql, conn);
                 // Abre la nueva conexión.
                 if (conn.State != ConnectionState.Open)
                 {

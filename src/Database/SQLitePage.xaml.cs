@@ -34,7 +34,7 @@ namespace ServicePOS.Database
 
         private void btnOpen_Click(object sender, RoutedEventArgs e)
         {
-            // Abre la ventana para seleccionar la ruta de la base de datos de SQlite.
+            // Abre la ventana para seleccionar la ruta de la base de datos de SQLite.
             var op = new OpenFileDialog();
             //startup path
             string initialDirectory = Environment.ExpandEnvironmentVariables(@"%AppData%\EasyServices\Database\");
@@ -103,7 +103,7 @@ namespace ServicePOS.Database
             // oculta el campo con el mensaje de advertencia.
             stackSave.Visibility = Visibility.Collapsed;
         }
-        private void btnOK_Click(object sender, RoutedEventArgs e)
+        private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             if (string.IsNullOrEmpty(txtDB.Text))
             {
@@ -153,7 +153,7 @@ namespace ServicePOS.Database
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            HideErrorMesssage();
+            HideErrorMessage();
         }
         private void ShowErrorMessage()
         {
@@ -162,7 +162,7 @@ namespace ServicePOS.Database
             stackError.Visibility = Visibility.Visible;
         }
 
-        private void HideErrorMesssage()
+        private void HideErrorMessage()
         {
             // Ajusta la vista.
             borderError.Visibility = Visibility.Collapsed;

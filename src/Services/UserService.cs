@@ -268,11 +268,11 @@ namespace ServicePOS.Services
                     // The identity function differs by engine: SQLite uses last_insert_rowid() and
                     // MySQL uses LAST_INSERT_ID(). Both report the row inserted on this same
                     // connection, which is why the SELECT runs in the same command as the INSERT.
-                    string getLastIdCommand = Settings.Default.DatabaseType == "SQLite" ? "last_insert_rowid()" : "LAST_INSERT_ID()";
+                    string identityFunc = Settings.Default.DatabaseType == "SQLite" ? "last_insert_rowid()" : "LAST_INSERT_ID()";
                     command.CommandText = $@"
                         INSERT INTO Users (Username, PasswordHash, SecurityQuestion, SecurityAnswer, IsActive, CreatedDate, Role)
                         VALUES (@username, @password, @question, @answer, 1, @date, 'User');
-                        SELECT {getLastIdCommand};";
+                        SELECT {identityFunc};";
 
                     var usernameParam = command.CreateParameter();
                     usernameParam.ParameterName = "@username";
