@@ -192,13 +192,13 @@ namespace ServicePOS
 
         private void CheckForUpdate_Click(object sender, RoutedEventArgs e)
         {
-            var Check = new UpdateApp.MainDialog();
-            Check.ShowDialog();
+            var updateDialog = new UpdateApp.MainDialog();
+            updateDialog.ShowDialog();
         }
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            if (NavigationService.CanGoBack == true)
+            if (NavigationService.CanGoBack)
                 NavigationService.RemoveBackEntry();
         }
     }

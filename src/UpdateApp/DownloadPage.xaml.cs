@@ -29,14 +29,14 @@ namespace ServicePOS.UpdateApp {
                     }
                     path = root;
                 }
-                StartDownloadint();
+                StartDownloading();
             }
             catch (Exception ex) {
                 this.NavigationService?.Navigate(new MessagePage(ex.Message, "Ok"));
             }
         }
 
-        private void StartDownloadint() {
+        private void StartDownloading() {
             try {
                 if (File.Exists(path + "ServicePOS_Business.exe")) File.Delete(path + "ServicePOS_Business.exe");
                 if (File.Exists(path + "ServicePOS_Free.exe")) File.Delete(path + "ServicePOS_Free.exe");
@@ -53,8 +53,8 @@ namespace ServicePOS.UpdateApp {
 
         private void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e) {
             try {
-                double bytesIn = double.Parse(e.BytesReceived.ToString());
-                double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+                double bytesIn = e.BytesReceived;
+                double totalBytes = e.TotalBytesToReceive;
                 double percentage = bytesIn / totalBytes * 100;
                 progressBar.Value = int.Parse(Math.Truncate(percentage).ToString());
             }

@@ -11,7 +11,7 @@ namespace ServicePOS.UpdateApp {
             DialogFrame.Navigate(new MainUpdatePage());
         }
 
-        private void StackPanel_MouseDown(object sender, MouseButtonEventArgs e) {
+        private void DockPanel_MouseDown(object sender, MouseButtonEventArgs e) {
             if (e.ChangedButton == MouseButton.Left) DragMove();
         }
     }

@@ -31,7 +31,7 @@ namespace ServicePOS.UpdateApp
 
         private void btnChkUpdate_Click(object sender, RoutedEventArgs e)
         {
-            checkUpdate();
+            CheckForUpdate();
         }
 
         /// <summary>
@@ -39,9 +39,9 @@ namespace ServicePOS.UpdateApp
         /// any failure to reach or parse the feed ends with the "No updates are available." page,
         /// not an error.
         /// </summary>
-        private void checkUpdate()
+        private void CheckForUpdate()
         {
-            Version myVersion = null;
+            Version latestVersion = null;
             Mouse.OverrideCursor = Cursors.Wait;
 
             string xmlURL = "https://updates.example/2021/downloads/EasyServices/ServicePOS_Business.xml";
@@ -59,7 +59,7 @@ namespace ServicePOS.UpdateApp
                 string elementName = "";
 
                 // The feed's root element must be named appName; any other root shows a message
-                // box and leaves myVersion null.
+                // box and leaves latestVersion null.
                 if ((reader.NodeType == XmlNodeType.Element) && (reader.Name == appName))
                 {
                     while (reader.Read())
@@ -79,7 +79,7 @@ namespace ServicePOS.UpdateApp
                                     case "version":
                                         // If several "version" elements appear, the last one read
                                         // wins; a malformed value throws and goes to the catch.
-                                        myVersion = new Version(reader.Value);
+                                        latestVersion = new Version(reader.Value);
                                         break;
                                 }
                             }
@@ -111,12 +111,12 @@ namespace ServicePOS.UpdateApp
                 }
             }
 
-            if (System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.CompareTo(myVersion) < 0)
+            if (System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.CompareTo(latestVersion) < 0)
             {
-                string mess = "Version " + myVersion.Major.ToString() + "." + myVersion.Minor.ToString() + "." + myVersion.Build.ToString() + "." + myVersion.Revision.ToString() + " of ServicePOS is now available.\n" +
+                string message = "Version " + latestVersion.Major.ToString() + "." + latestVersion.Minor.ToString() + "." + latestVersion.Build.ToString() + "." + latestVersion.Revision.ToString() + " of ServicePOS is now available.\n" +
                     "Would you like to download the new version?";
                 // "YesNo" makes MessagePage show Yes/No buttons; Yes goes on to DownloadPage.
-                NavigationService?.Navigate(new MessagePage(mess, "YesNo"));
+                NavigationService?.Navigate(new MessagePage(message, "YesNo"));
             }
             else
             {
