@@ -50,7 +50,7 @@ namespace ServicePOS.Database
             }
             catch (Exception ex)
             {
-                MsgBox.Show(ex.Message, "Error", MsgIcon.error);
+                MsgBox.Show(ex.Message, "Error", MsgIcon.Error);
                 return;
             }
         }
@@ -126,7 +126,7 @@ namespace ServicePOS.Database
             // Muestra mensaje.
             var result = MsgBox.Show("This will create a new database" +
                 " or modify the selected one. Continue?",
-                "Database", MsgIcon.question, MessageBoxButton.YesNo);
+                "Database", MsgIcon.Question, MessageBoxButton.YesNo);
             if (result == MessageBoxResult.No)
             {
                 return;
@@ -247,7 +247,7 @@ namespace ServicePOS.Database
                     }
                     else
                     {
-                        MsgBox.Show("Invalid connection or database!", "Database Tool", MsgIcon.error, MessageBoxButton.OK);
+                        MsgBox.Show("Invalid connection or database!", "Database Tool", MsgIcon.Error, MessageBoxButton.OK);
                     }
                 }
 
@@ -355,7 +355,7 @@ namespace ServicePOS.Database
         {
             // Muestra el mensaje.
             var result = MsgBox.Show("Drop database '" + cmbDB.Text + "' from server?",
-                "Database", MsgIcon.question, MessageBoxButton.YesNo);
+                "Database", MsgIcon.Question, MessageBoxButton.YesNo);
             if (result == MessageBoxResult.No)
             {
                 return;

@@ -28,7 +28,7 @@ namespace ServicePOS.Database
             }
             catch (Exception ex)
             {
-                MsgBox.Show(ex.Message, "Error", MsgIcon.error);
+                MsgBox.Show(ex.Message, "Error", MsgIcon.Error);
             }
         }
 

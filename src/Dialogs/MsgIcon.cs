@@ -5,8 +5,8 @@ namespace ServicePOS.Dialogs
     /// </summary>
     public static class MsgIcon
     {
-        public const string error = "error";
-        public const string question = "question";
+        public const string Error = "error";
+        public const string Question = "question";
         public const string Info = "info";
         public const string Warning = "warning";
     }
