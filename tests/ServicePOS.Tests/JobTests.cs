@@ -10,8 +10,8 @@ using Xunit;
 namespace ServicePOS.Tests
 {
     /// <summary>
-    /// One test a job of ../shared/JOBS.md that rests on the database, then the rules those jobs
-    /// need, through the program's own services. Each runs on SQLite and on MariaDB.
+    /// One test for each task of the program that rests on the database, then the rules those
+    /// tasks need, through the program's own services. Each runs on SQLite and on MariaDB.
     /// </summary>
     public abstract class JobTests
     {
